@@ -1,0 +1,9 @@
+namespace RFLauncher
+{
+    public struct LoginData
+    {
+        public string username;
+        public string password;
+        public bool rememberMe;
+    }
+}

@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using RFLauncher.Properties;
+using RFLauncher.utility;
+
+namespace RFLauncher.controls
+{
+    public partial class LanguageComboBox
+    {
+        public static List<LangItem> Items = new List<LangItem>();
+        public static LangItem CurrentSelect { get; private set; }
+        public UpdateSync Sync;
+
+        public LanguageComboBox()
+        {
+            InitializeComponent();
+            Loaded += OnLoaded;
+        }
+
+        private async void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            if (!App.IsRunning)
+                return;
+
+            Items.Clear();
+            string content = null;
+            try
+            {
+                content = await Selectel.ReadFile("language.txt");
+            }
+            catch (Exception)
+            {
+            }
+
+            var langs = content?.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries)?
+                .Select(s => new LangItem(s))?
+                .ToArray();
+
+            if (langs?.Length > 0)
+            {
+                Items.AddRange(langs);
+
+                Lang.Items.Clear();
+                Lang.ItemsSource = null;
+                Lang.ItemsSource = Items;
+
+                foreach (var item in Items)
+                {
+                    if (item.Name == Settings.Default.Language)
+                        Lang.SelectedItem = item;
+                }
+
+                if (Lang.SelectedIndex < 0)
+                    Lang.SelectedIndex = 0;
+            }
+        }
+
+        private async void Lang_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            CurrentSelect = (LangItem)Lang.SelectedItem;
+
+            if (CurrentSelect == null)
+                return;
+
+            if (string.IsNullOrWhiteSpace(CurrentSelect.FileKey))
+            {
+                MessageBox.Show("   There is no archive with the \r\nselected translation.\r\nContact the server administrator.");
+                return;
+            }
+
+            if (Updater.UpdaterFiles.CurrentVersion == Version.Parse("1.0.0.0"))
+                return;
+
+            if (Settings.Default.Language != CurrentSelect.Name)
+            {
+                Settings.Default.Language = CurrentSelect.Name;
+                Settings.Default.Save();
+            }
+        }
+    }
+
+    public class LangItem
+    {
+        public string Name { get; private set; }
+        public string Code { get; private set; }
+        public string NameFromINI { get; private set; }
+        public string FileKey { get; private set; }
+        public static char Separator = '|';
+
+        public LangItem(string line)
+        {
+            var ss = line.Split(Separator);
+
+            Name = ss.Length > 0 ? ss[0] : "";
+            Code = ss.Length > 1 ? ss[1] : "";
+            NameFromINI = ss.Length > 2 ? ss[2] : "";
+            FileKey = ss.Length > 3 ? ss[3] : "";
+        }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+    }
+}
