@@ -85,6 +85,12 @@ namespace RFLauncher.utility
         }
     }
 
+    public class YandexFileInfo
+    {
+        public string name { get; set; }
+        public string file { get; set; }
+    }
+
     public class CommentIds
     {
         public string private_resource { get; set; }
