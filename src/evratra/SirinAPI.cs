@@ -410,13 +410,13 @@ namespace RFLauncher
         {
             if (returnCode == 255)
             {
-                string data = dataPointer.ToString();
+                string data = Marshal.PtrToStringUni(dataPointer);
                 OnMessageFired(data);
                 return true;
             }
             else if (returnCode == 254)
             {
-                string data = dataPointer.ToString();
+                string data = Marshal.PtrToStringAnsi(dataPointer);
                 OnMessageFired(data);
                 return true;
             }
