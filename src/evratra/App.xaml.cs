@@ -18,7 +18,7 @@ namespace RFLauncher
             IsRunning = true;
             Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "\\temp\\");
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-            if (new utility.Selectel2().UpdateClient() == false)
+            if (new utility.Selectel2().UpdateClient() == true)
             {
                 File.WriteAllBytes(AppDomain.CurrentDomain.BaseDirectory + "\\temp\\updc.exe", RFLauncher.Properties.Resources.updc);
                 Process.Start(AppDomain.CurrentDomain.BaseDirectory + "\\temp\\updc.exe");
