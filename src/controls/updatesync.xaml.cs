@@ -287,6 +287,7 @@ namespace RFLauncher.controls
                 });
 
                 Properties.Settings.Default.Language = LanguageComboBox.CurrentSelect.Name;
+                MainWindow.Instance.r3Config.SetLanguage(LanguageComboBox.CurrentSelect);
                 Properties.Settings.Default.Save();
             }
             catch(Exception ex)

@@ -17,6 +17,7 @@ namespace RFLauncher
         {
             IsRunning = true;
             Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "\\temp\\");
+            Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "\\Launcher\\");
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             if (new utility.Selectel2().UpdateClient() == true)
             {

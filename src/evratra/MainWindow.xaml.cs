@@ -30,7 +30,11 @@ namespace RFLauncher
                 registration.Visibility = Visibility.Hidden;
                 login.Visibility = Visibility.Visible;
             });
-            SirinAPI.OnLoggedIn += () => OnUI(() => Show(account));
+            SirinAPI.OnLoggedIn += () => OnUI(() =>
+            {
+                r3Config.writeRememberMePreferencesToConfig(UserData.Instance.Username, login.cbxRememberMe.IsChecked == true);
+                Show(account);
+            });
             SirinAPI.OnLoggedOut += () => OnUI(() => Show(loginPanel));
             SirinAPI.On2FAInputTriggered += pending => OnUI(() => ShowTwoFactor(null));
             SirinAPI.OnSetup2FATriggered += key => OnUI(() => ShowTwoFactor("Put this secret into your authenticator app: " + key));

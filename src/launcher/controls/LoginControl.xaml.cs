@@ -182,6 +182,7 @@ namespace RFLauncher.controls
                 Owner = MainWindow.Instance
             };
             window.ShowDialog();
+            Load();
         }
     }
 
