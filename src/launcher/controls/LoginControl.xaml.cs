@@ -31,6 +31,7 @@ namespace RFLauncher.controls
             if (File.Exists(@"Launcher\users.lst"))
                 Items.AddRange(File.ReadAllLines(@"Launcher\users.lst", Encoding.UTF8).Select(s => new UserAuth(s)));
 
+            login.ItemsSource = null;
             login.ItemsSource = Items;
             cbxRememberMe.IsChecked = Settings.Default.SaveUserInList;
         }
