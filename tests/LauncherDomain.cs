@@ -47,6 +47,11 @@ namespace RFLauncher.Tests
             return new Selectel2().UpdateClient();
         }
 
+        public void DownloadFile(string filename, string toFile)
+        {
+            Selectel.DownloadFile(filename, toFile).Wait();
+        }
+
         /// <summary>UpdaterFiles.Initialize() with this saved version (none when null): the events it raised.</summary>
         public string CheckClientVersion(string saved)
         {

@@ -28,6 +28,18 @@ namespace RFLauncher.Tests
         }
 
         [Fact]
+        public void DownloadFileHasTheWholeFileWhenItReturns()
+        {
+            var data = new byte[1 << 20];
+            new System.Random(1).NextBytes(data);
+            server.Put("/new2/client.zip", data);
+            var file = server.Launcher.BaseDirectory + "client.zip";
+
+            server.Launcher.DownloadFile("client.zip", file);
+            Assert.Equal(data, File.ReadAllBytes(file));
+        }
+
+        [Fact]
         public void ClientUpdateCheckFollowsTheSavedVersion()
         {
             server.Put("/new2/version.txt", "1.0.0.1|client.zip\r\n1.0.0.2|lang/update2.zip\r\n1.0.0.3|lang/update3.zip\r\n");

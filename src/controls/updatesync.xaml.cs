@@ -67,7 +67,8 @@ namespace RFLauncher.controls
 
             var zip = AppDomain.CurrentDomain.BaseDirectory + "temp\\" + UpdaterFiles.AccessVersions.First().KeyFile;
 
-            await Unpack(zip, bar, lTitle);
+            if (!await Unpack(zip, bar, lTitle))
+                return;
 
             UpdaterFiles.CurrentVersion = UpdaterFiles.AccessVersions.First().Version;
             UpdaterFiles.SaveCurrentVersion();
@@ -123,7 +124,8 @@ namespace RFLauncher.controls
                 bar.Visibility = lTitle.Visibility = Visibility.Visible;
             });
 
-            await Unpack(zip, bar, lTitle);
+            if (!await Unpack(zip, bar, lTitle))
+                return;
 
             UpdaterFiles.CurrentVersion = ver.Version;
             UpdaterFiles.SaveCurrentVersion();
@@ -214,7 +216,7 @@ namespace RFLauncher.controls
             return true;
         }
 
-        async Task Unpack(string zip, ProgressBar bar, Label title)
+        async Task<bool> Unpack(string zip, ProgressBar bar, Label title)
         {
             try
             {
@@ -289,10 +291,13 @@ namespace RFLauncher.controls
                 Properties.Settings.Default.Language = LanguageComboBox.CurrentSelect.Name;
                 MainWindow.Instance.r3Config.SetLanguage(LanguageComboBox.CurrentSelect);
                 Properties.Settings.Default.Save();
+                return true;
             }
             catch(Exception ex)
             {
                 MainWindow.Instance.DrawMessageWarning(ex.Message);
+                File.Delete(zip);
+                return false;
             }
         }
 

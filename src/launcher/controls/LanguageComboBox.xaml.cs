@@ -43,8 +43,8 @@ namespace RFLauncher.controls
             {
                 Items.AddRange(langs);
 
-                Lang.Items.Clear();
                 Lang.ItemsSource = null;
+                Lang.Items.Clear();
                 Lang.ItemsSource = Items;
 
                 foreach (var item in Items)

@@ -74,7 +74,7 @@ namespace RFLauncher.utility
         {
             using (WebClient client = new WebClient())
             {
-                client.DownloadFileAsync(new Uri("https://files.example/new2/" + filename), toFile);
+                await client.DownloadFileTaskAsync(new Uri("https://files.example/new2/" + filename), toFile);
             }
         }
 
@@ -89,7 +89,7 @@ namespace RFLauncher.utility
             {
                 client.ProgressChanged += (totalFileSize, totalBytesDownloaded, progressPercentage) =>
                 {
-                    bar.Maximum = (double)totalFileSize;
+                    bar.Maximum = totalFileSize ?? bar.Maximum;
                     bar.Value = totalBytesDownloaded;
                     Console.WriteLine($"{progressPercentage}% ({totalBytesDownloaded}/{totalFileSize})");
                     title.HorizontalContentAlignment = HorizontalAlignment.Center;
