@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using static RFLauncher.SirinResponseCodes;
 
 namespace RFLauncher
 {
@@ -119,9 +120,9 @@ namespace RFLauncher
 
         private static bool handleResetPasswordResponse(byte returnCode, byte requestSubId)
         {
-            if (requestSubId == 13)
+            if (requestSubId == pt_lulo_reset_pass_rsp)
             {
-                if (returnCode == 0)
+                if (returnCode == err_lulo_reset_pass_success)
                 {
                     OnResetPasswordSuccess();
                     OnMessageFired(resetPasswordResponses[returnCode]);
@@ -143,14 +144,14 @@ namespace RFLauncher
 
         private static bool handle2FATrustResponse(byte returnCode, byte requestSubId)
         {
-            if (requestSubId == 9)
+            if (requestSubId == pt_lulo_2f_untrust_rsp)
             {
-                if (returnCode == 0)
+                if (returnCode == err_lulo_2f_untrust_success)
                 {
                     OnMessageFired("Trusted device/s removed successfully.");
                     return true;
                 }
-                else if (returnCode == 1)
+                else if (returnCode == err_lulo_2f_untrust_fail_2f_disabled)
                 {
                     OnMessageFired("Could not remove trusted device, 2FA may not be enabled");
                     return true;
@@ -166,9 +167,9 @@ namespace RFLauncher
 
         private static bool handleEnterWorldResponse(byte returnCode, byte requestSubId)
         {
-            if (requestSubId == 17)
+            if (requestSubId == pt_lulo_enter_world_rsp)
             {
-                if (returnCode == 0)
+                if (returnCode == err_lulo_enter_world_success)
                 {
                     Environment.Exit(0);
                     return true;
@@ -192,9 +193,9 @@ namespace RFLauncher
 
         private static bool handleChangePasswordResponse(byte returnCode, byte requestSubId)
         {
-            if (requestSubId == 11)
+            if (requestSubId == pt_lulo_change_pass_rsp)
             {
-                if (returnCode == 0)
+                if (returnCode == err_lulo_change_pass_success)
                 {
                     OnMessageFired("Password update successful");
                     OnPasswordChanged();
@@ -219,9 +220,9 @@ namespace RFLauncher
 
         private static bool handle2FAToggleResponse(byte returnCode, byte requestSubId)
         {
-            if (requestSubId == 7)
+            if (requestSubId == pt_lulo_2f_enable_rsp)
             {
-                if (returnCode == 0)
+                if (returnCode == err_lulo_2f_enable_success)
                 {
                     if (userData._2FAStatus == true)
                     {
@@ -235,7 +236,7 @@ namespace RFLauncher
                         return true;
                     }
                 }
-                else if (returnCode == 1)
+                else if (returnCode == err_lulo_2f_enable_fail_already_done)
                 {
                     OnMessageFired("2FA is already enabled on this account");
                     return true;
@@ -251,9 +252,9 @@ namespace RFLauncher
 
         private static bool handleLoginResponse(byte returnCode, byte requestSubId)
         {
-            if (requestSubId == 3)
+            if (requestSubId == pt_lulo_auth_rsp)
             {
-                if (returnCode == 0)
+                if (returnCode == err_lulo_auth_success)
                 {
                     b2FAAuthConfirmPending = false;
                     OnLoggedIn();
@@ -278,9 +279,9 @@ namespace RFLauncher
 
         private static bool handleRegistrationResponse(byte returnCode, byte requestSubId)
         {
-            if (requestSubId == 1)
+            if (requestSubId == pt_lulo_register_rsp)
             {
-                if (returnCode == 0)
+                if (returnCode == err_lulo_register_success)
                 {
                     OnMessageFired("Registration Successful!");
                     OnRegistrationSuccessful();
@@ -315,16 +316,16 @@ namespace RFLauncher
 
         private static bool handle2FAResponse(byte returnCode, byte requestSubId, IntPtr dataPointer)
         {
-            if (returnCode == 53)
+            if (returnCode == err_lulo_2f_confirm_required)
             {
-                if (requestSubId == 7 && userData._2FAStatus == false)
+                if (requestSubId == pt_lulo_2f_enable_rsp && userData._2FAStatus == false)
                 {
                     b2FAAuthConfirmPending = false;
                     string secret = Marshal.PtrToStringAnsi(dataPointer);
                     OnSetup2FATriggered(secret);
                     return true;
                 }
-                else if (requestSubId == 3)
+                else if (requestSubId == pt_lulo_auth_rsp)
                 {
                     b2FAAuthConfirmPending = true;
                 }
@@ -335,7 +336,7 @@ namespace RFLauncher
                 On2FAInputTriggered(b2FAAuthConfirmPending);
                 return true;
             }
-            else if (returnCode == 54)
+            else if (returnCode == err_lulo_fail_2f_code)
             {
                 OnMessageFired("2FA code incorrect");
                 On2FAInputTriggered(b2FAAuthConfirmPending);
@@ -356,11 +357,11 @@ namespace RFLauncher
 
         private static bool handleUserStateChanged(byte returnCode, byte requestSubId, IntPtr dataPointer)
         {
-            if (returnCode == 252)
+            if (returnCode == err_result_update_param_value)
             {
                 switch (requestSubId)
                 {
-                    case 7:
+                    case param_2fa_status:
                         if (Marshal.ReadByte(dataPointer) == 0)
                         {
                             userData._2FAStatus = false;
@@ -370,16 +371,16 @@ namespace RFLauncher
                             userData._2FAStatus = true;
                         }
                         return true;
-                    case 1:
+                    case param_ban_remain:
                         userData.BanRemaining = (uint)Marshal.ReadInt32(dataPointer);
                         return true;
-                    case 4:
+                    case param_billing_remain:
                         userData.BillingRemaining = (uint)Marshal.ReadInt32(dataPointer);
                         return true;
-                    case 3:
+                    case param_billing_type:
                         userData.BillingType = Marshal.ReadByte(dataPointer);
                         return true;
-                    case 8:
+                    case param_capture_status:
                         if (Marshal.ReadByte(dataPointer) == 0)
                         {
                             userData.IsCaptured = false;
@@ -389,13 +390,13 @@ namespace RFLauncher
                             userData.IsCaptured = true;
                         }
                         return true;
-                    case 6:
+                    case param_cash_value:
                         userData.CashShopBalance = (uint)Marshal.ReadInt32(dataPointer);
                         return true;
-                    case 2:
+                    case param_chat_lock_remain:
                         userData.ChatLockRemaining = (uint)Marshal.ReadInt32(dataPointer);
                         return true;
-                    case 5:
+                    case param_premium_remain:
                         userData.PremiumRemaining = (uint)Marshal.ReadInt32(dataPointer);
                         return true;
                     default:
@@ -408,19 +409,19 @@ namespace RFLauncher
 
         private static bool handleServerErrors(byte returnCode, IntPtr dataPointer)
         {
-            if (returnCode == 255)
+            if (returnCode == err_result_msg_unicode)
             {
                 string data = Marshal.PtrToStringUni(dataPointer);
                 OnMessageFired(data);
                 return true;
             }
-            else if (returnCode == 254)
+            else if (returnCode == err_result_msg_ascii)
             {
                 string data = Marshal.PtrToStringAnsi(dataPointer);
                 OnMessageFired(data);
                 return true;
             }
-            else if (returnCode == 253)
+            else if (returnCode == err_result_connection_close)
             {
                 SirinWrapper.Sirin_Logout();
                 OnLoggedOut();
@@ -431,29 +432,29 @@ namespace RFLauncher
 
         private static void initialiseResponseDictionaries()
         {
-            serverResponses.Add(51, "Too many requests!");
-            serverResponses.Add(52, "Authentication required!");
-            serverResponses.Add(55, "Internal error!");
-            serverResponses.Add(56, "Invalid input data!");
-            serverResponses.Add(57, "Invalid state to use this operation!");
-            serverResponses.Add(58, "Feature disabled!");
-            serverResponses.Add(59, "Request fail! Login closed.");
-            serverResponses.Add(60, "Request fail! Computer banned.");
-            registrationResponses.Add(1, "Registration failed, duplicate username.");
-            loginResponses.Add(0, "Login Successful");
-            loginResponses.Add(1, "Login fail! Wrong login and/or password.");
-            loginResponses.Add(2, "Login fail! Account banned.");
-            loginResponses.Add(3, "Login fail! Capturing account not found.");
-            loginResponses.Add(4, "Login fail! Account capture not permitted.");
-            changePasswordResponses.Add(0, "Password changed successfully.");
-            changePasswordResponses.Add(1, "Incorrect current password.");
-            resetPasswordResponses.Add(0, "Password reset successful");
-            resetPasswordResponses.Add(1, "Password reset failed: Could not find login");
-            resetPasswordResponses.Add(2, "Password reset failed: 2FA not enabled on account.");
-            enterWorldResponses.Add(2, "Enter world fail! Account captured by GM.");
-            enterWorldResponses.Add(3, "Push fail! Push operation already in progress.");
-            enterWorldResponses.Add(4, "Push connection success!");
-            enterWorldResponses.Add(5, "Enter world fail! Max server online reached.");
+            serverResponses.Add(err_lulo_fail_timeout, "Too many requests!");
+            serverResponses.Add(err_lulo_fail_not_authed, "Authentication required!");
+            serverResponses.Add(err_lulo_fail_internal_error, "Internal error!");
+            serverResponses.Add(err_lulo_fail_data_error, "Invalid input data!");
+            serverResponses.Add(err_lulo_fail_incorrect_state, "Invalid state to use this operation!");
+            serverResponses.Add(err_lulo_fail_feature_disabled, "Feature disabled!");
+            serverResponses.Add(err_lulo_fail_closed, "Request fail! Login closed.");
+            serverResponses.Add(err_lulo_fail_banned_hwid, "Request fail! Computer banned.");
+            registrationResponses.Add(err_lulo_register_fail_duplicate, "Registration failed, duplicate username.");
+            loginResponses.Add(err_lulo_auth_success, "Login Successful");
+            loginResponses.Add(err_lulo_auth_fail_id_or_pass, "Login fail! Wrong login and/or password.");
+            loginResponses.Add(err_lulo_auth_fail_banned, "Login fail! Account banned.");
+            loginResponses.Add(err_lulo_auth_capture_fail_id, "Login fail! Capturing account not found.");
+            loginResponses.Add(err_lulo_auth_capture_fail_permission, "Login fail! Account capture not permitted.");
+            changePasswordResponses.Add(err_lulo_change_pass_success, "Password changed successfully.");
+            changePasswordResponses.Add(err_lulo_change_pass_fail_wrong_pass, "Incorrect current password.");
+            resetPasswordResponses.Add(err_lulo_reset_pass_success, "Password reset successful");
+            resetPasswordResponses.Add(err_lulo_reset_pass_fail_wrong_id, "Password reset failed: Could not find login");
+            resetPasswordResponses.Add(err_lulo_reset_pass_fail_2f_disabled, "Password reset failed: 2FA not enabled on account.");
+            enterWorldResponses.Add(err_lulo_enter_world_fail_gm_controlled, "Enter world fail! Account captured by GM.");
+            enterWorldResponses.Add(err_lulo_enter_world_push_pending, "Push fail! Push operation already in progress.");
+            enterWorldResponses.Add(err_lulo_enter_world_push_close_wait, "Push connection success!");
+            enterWorldResponses.Add(err_lulo_enter_world_fail_max_online, "Enter world fail! Max server online reached.");
         }
     }
 }
