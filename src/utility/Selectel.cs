@@ -95,7 +95,7 @@ namespace RFLauncher.utility
                     title.HorizontalContentAlignment = HorizontalAlignment.Center;
                     title.Content = $"{progressPercentage} %";
                 };
-                Task ssa = new Task(async () =>
+                Task ticker = new Task(async () =>
                 {
                     while (bar.Dispatcher.Invoke(() => bar.Visibility) == Visibility.Visible)
                     {
@@ -103,7 +103,7 @@ namespace RFLauncher.utility
                         await Task.Delay(1024);
                     }
                 });
-                ssa.Start();
+                ticker.Start();
                 await client.StartDownload();
             }
             return true;
@@ -114,10 +114,10 @@ namespace RFLauncher.utility
     {
         public bool UpdateClient()
         {
-            List<Fi> curr = GenerateFiList();
+            List<LauncherFile> curr = GenerateFileList();
             Save(curr);
-            List<Fi> remote = LoadFiStorage();
-            List<Fi> need = NeedDownload(curr, remote);
+            List<LauncherFile> remote = LoadFileStorage();
+            List<LauncherFile> need = NeedDownload(curr, remote);
             foreach (var item in need)
             {
                 Load(item);
@@ -125,7 +125,7 @@ namespace RFLauncher.utility
             return need.Count > 0;
         }
 
-        private void Load(Fi file)
+        private void Load(LauncherFile file)
         {
             if (file.RelativePath != "evratra.exe" && file.RelativePath != "sirin-launcher.dll")
             {
@@ -151,15 +151,15 @@ namespace RFLauncher.utility
                 }
         }
 
-        private List<Fi> NeedDownload(List<Fi> curr, List<Fi> remote)
+        private List<LauncherFile> NeedDownload(List<LauncherFile> curr, List<LauncherFile> remote)
         {
-            List<Fi> need = new List<Fi>();
-            foreach (Fi item in remote)
+            List<LauncherFile> need = new List<LauncherFile>();
+            foreach (LauncherFile item in remote)
             {
                 if (item.RelativePath == "evratra.exe" || item.RelativePath == "sirin-launcher.dll")
                 {
-                    Fi local = null;
-                    foreach (Fi i in curr)
+                    LauncherFile local = null;
+                    foreach (LauncherFile i in curr)
                     {
                         if (i.Equals(item))
                         {
@@ -174,11 +174,11 @@ namespace RFLauncher.utility
             return need;
         }
         
-        private void DeleteToLocal(List<Fi> curr, List<Fi> remote)
+        private void DeleteToLocal(List<LauncherFile> curr, List<LauncherFile> remote)
         {
             foreach (var local in curr)
             {
-                Fi ok = null;
+                LauncherFile ok = null;
                 foreach (var file in remote)
                 {
                     if (file.RelativePath == local.RelativePath)
@@ -201,18 +201,18 @@ namespace RFLauncher.utility
             }
         }
 
-        private List<Fi> GenerateFiList()
+        private List<LauncherFile> GenerateFileList()
         {
-            List<Fi> files = new List<Fi>();
+            List<LauncherFile> files = new List<LauncherFile>();
             foreach (string s in Directory.GetFiles(_curr, "*.*", SearchOption.AllDirectories))
             {
-                string s1 = s.Replace(_curr, null);
-                if (s1 == "evratra.exe" || s1 == "sirin-launcher.dll")
+                string relativePath = s.Replace(_curr, null);
+                if (relativePath == "evratra.exe" || relativePath == "sirin-launcher.dll")
                 {
                     FileInfo file = new FileInfo(s);
-                    files.Add(new Fi
+                    files.Add(new LauncherFile
                     {
-                        RelativePath = s1,
+                        RelativePath = relativePath,
                         Seria = file.LastWriteTime.Year.ToString("d"),
                         Version = System.Diagnostics.FileVersionInfo.GetVersionInfo(s).FileVersion
                     });
@@ -221,17 +221,17 @@ namespace RFLauncher.utility
             return files;
         }
 
-        private List<Fi> LoadFiStorage()
+        private List<LauncherFile> LoadFileStorage()
         {
             using (WebClient client = new WebClient())
             {
-                return (List<Fi>)(JsonConvert.DeserializeObject(client.DownloadString("https://files.example/new2/version.xml"), typeof(List<Fi>)));
+                return JsonConvert.DeserializeObject<List<LauncherFile>>(client.DownloadString("https://files.example/new2/version.xml"));
             }
         }
 
-        private string Save(List<Fi> fi)
+        private string Save(List<LauncherFile> files)
         {
-            string json = JsonConvert.SerializeObject(fi, Formatting.Indented);
+            string json = JsonConvert.SerializeObject(files, Formatting.Indented);
             File.WriteAllText("version.xml", json);
             return json;
         }
@@ -239,7 +239,7 @@ namespace RFLauncher.utility
         private string _curr = AppDomain.CurrentDomain.BaseDirectory;
     }
 
-    public class Fi
+    public class LauncherFile
     {
         public string RelativePath { get; set; }
         public string Seria { get; set; }
@@ -249,9 +249,9 @@ namespace RFLauncher.utility
             return (RelativePath + " " + Seria + " " + Version).Trim();
         }
 
-        public bool Equals(Fi a)
+        public bool Equals(LauncherFile a)
         {
-            return (a.ToString()) == (this.ToString());
+            return a.ToString() == ToString();
         }
     }
 }
