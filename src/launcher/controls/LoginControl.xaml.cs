@@ -45,7 +45,7 @@ namespace RFLauncher.controls
         {
             CurrentLogin = login.Text;
 
-            if (await CheckUserAutch() == false)
+            if (await CheckUserAuth() == false)
                 return;
 
             if (cbxRememberMe.IsChecked == true)
@@ -80,7 +80,7 @@ namespace RFLauncher.controls
             ((Label) sender).Foreground = Brushes.Silver;
         }
 
-        private async Task<bool> CheckUserAutch()
+        private async Task<bool> CheckUserAuth()
         {
             await Task.Delay(20);
 
@@ -95,13 +95,6 @@ namespace RFLauncher.controls
                 MessageBox.Show("Passport is incorrect");
                 return false;
             }
-
-            var d = new LoginData
-            {
-                username = login.Text,
-                password = password.Password,
-                rememberMe = cbxRememberMe.IsChecked.Value
-            };
 
             MainWindow.Instance.zoneserver.login(login.Text, password.Password);
             return true;
@@ -136,12 +129,12 @@ namespace RFLauncher.controls
 
         private void login_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var us = (UserAuth) login.SelectedItem;
+            var user = (UserAuth) login.SelectedItem;
 
-            if (us == null)
+            if (user == null)
                 return;
 
-            password.Password = us.Password;
+            password.Password = user.Password;
         }
 
         private void cbxRememberMe_Click(object sender, RoutedEventArgs e)
@@ -201,7 +194,7 @@ namespace RFLauncher.controls
         public string Password
         {
             get => _decode(_password).Replace(" ", null);
-            set => _password = _code(value);
+            set => _password = _encode(value);
         }
 
         public bool IsSelected { get; set; }
@@ -218,12 +211,12 @@ namespace RFLauncher.controls
 
         public UserAuth(string line)
         {
-            var ss = line.Split('|');
-            if (ss.Length > 0)
-                Login = ss[0];
+            var parts = line.Split('|');
+            if (parts.Length > 0)
+                Login = parts[0];
 
-            if (ss.Length > 1)
-                Password = _decode(ss[1]);
+            if (parts.Length > 1)
+                Password = _decode(parts[1]);
         }
 
         public override string ToString()
@@ -231,7 +224,7 @@ namespace RFLauncher.controls
             return _login ?? "";
         }
 
-        string _code(string str)
+        string _encode(string str)
         {
             var s = str;
             s += new string(' ', Math.Max(0, 30 - s.Length));
