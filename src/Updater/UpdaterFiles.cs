@@ -20,7 +20,7 @@ namespace RFLauncher.Updater
         public static event EventHandler DefaultDownload;
 
         private const string VersionList = "version.txt";
-        private static readonly Version DefaultVersion = new Version(1, 0, 0, 0);
+        public static readonly Version DefaultVersion = new Version(1, 0, 0, 0);
         private static string CurrentVersionFile => AppDomain.CurrentDomain.BaseDirectory + "client.ver";
 
         public static Version CurrentVersion { get; set; } = DefaultVersion;
@@ -79,9 +79,9 @@ namespace RFLauncher.Updater
 
         public VersionFile(string line)
         {
-            var ss = line.Split('|');
-            Version = Version.Parse(ss[0].Trim());
-            KeyFile = ss.Length > 1 ? ss[1].Trim() : "";
+            var parts = line.Split('|');
+            Version = Version.Parse(parts[0].Trim());
+            KeyFile = parts.Length > 1 ? parts[1].Trim() : "";
         }
     }
 }

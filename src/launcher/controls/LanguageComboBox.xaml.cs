@@ -71,7 +71,7 @@ namespace RFLauncher.controls
                 return;
             }
 
-            if (Updater.UpdaterFiles.CurrentVersion == Version.Parse("1.0.0.0"))
+            if (Updater.UpdaterFiles.CurrentVersion == Updater.UpdaterFiles.DefaultVersion)
                 return;
 
             if (Settings.Default.Language != CurrentSelect.Name)
@@ -92,12 +92,12 @@ namespace RFLauncher.controls
 
         public LangItem(string line)
         {
-            var ss = line.Split(Separator);
+            var parts = line.Split(Separator);
 
-            Name = ss.Length > 0 ? ss[0] : "";
-            Code = ss.Length > 1 ? ss[1] : "";
-            NameFromINI = ss.Length > 2 ? ss[2] : "";
-            FileKey = ss.Length > 3 ? ss[3] : "";
+            Name = parts.Length > 0 ? parts[0] : "";
+            Code = parts.Length > 1 ? parts[1] : "";
+            NameFromINI = parts.Length > 2 ? parts[2] : "";
+            FileKey = parts.Length > 3 ? parts[3] : "";
         }
 
         public override string ToString()
