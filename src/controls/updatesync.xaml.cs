@@ -162,19 +162,19 @@ namespace RFLauncher.controls
                 lTitle.Visibility = bar.Visibility = Visibility.Visible;
             });
 
-            using (ZipArchive arhive = ZipFile.OpenRead(AppDomain.CurrentDomain.BaseDirectory + "temp\\" + info.FileKey))
+            using (ZipArchive archive = ZipFile.OpenRead(AppDomain.CurrentDomain.BaseDirectory + "temp\\" + info.FileKey))
             {
                 bar.Dispatcher.Invoke(() =>
                 {
-                    bar.Maximum = arhive.Entries.Count;
+                    bar.Maximum = archive.Entries.Count;
                     bar.Value = 0;
                 });
 
-                foreach (ZipArchiveEntry archiveEntry in arhive.Entries)
+                foreach (ZipArchiveEntry archiveEntry in archive.Entries)
                 {
                     await Task.Delay(1);
 
-                    string str = EntryPath(archiveEntry);
+                    string target = EntryPath(archiveEntry);
 
                     lTitle.Dispatcher.Invoke(() =>
                     {
@@ -184,20 +184,20 @@ namespace RFLauncher.controls
 
                     if (archiveEntry.Name == "")
                     {
-                        Directory.CreateDirectory(str);
+                        Directory.CreateDirectory(target);
                     }
                     else
                     {
                         try
                         {
-                            archiveEntry.ExtractToFile(str, true);
+                            archiveEntry.ExtractToFile(target, true);
                         }
                         catch (Exception e)
                         {
                             Console.WriteLine(e);
-                            File.Delete(str);
+                            File.Delete(target);
 
-                            archiveEntry.ExtractToFile(str, true);
+                            archiveEntry.ExtractToFile(target, true);
                         }
                     }
 
@@ -220,20 +220,20 @@ namespace RFLauncher.controls
         {
             try
             {
-                using (ZipArchive arhive = ZipFile.OpenRead(zip))
+                using (ZipArchive archive = ZipFile.OpenRead(zip))
                 {
                     bar.Dispatcher.Invoke(() =>
                     {
-                        bar.Maximum = arhive.Entries.Count;
+                        bar.Maximum = archive.Entries.Count;
                         lTitle.Visibility = bar.Visibility = Visibility.Visible;
                         bar.Value = 0;
                     });
 
-                    foreach (ZipArchiveEntry archiveEntry in arhive.Entries)
+                    foreach (ZipArchiveEntry archiveEntry in archive.Entries)
                     {
                         await Task.Delay(1);
 
-                        string str = EntryPath(archiveEntry);
+                        string target = EntryPath(archiveEntry);
 
                         title.Dispatcher.Invoke(() =>
                         {
@@ -243,36 +243,36 @@ namespace RFLauncher.controls
 
                         if (archiveEntry.Name == "")
                         {
-                            Directory.CreateDirectory(str);
+                            Directory.CreateDirectory(target);
                         }
                         else
                         {
                             try
                             {
-                                if (Path.GetExtension(str) == ".list")
+                                if (Path.GetExtension(target) == ".list")
                                 {
                                     var launcher = AppDomain.CurrentDomain.BaseDirectory + @"Launcher\Hash\";
                                     Directory.CreateDirectory(launcher);
                                     archiveEntry.ExtractToFile(launcher + UpdaterFiles.CurrentVersion.ToString(4) + " " + archiveEntry.Name, true);
                                 }
                                 else
-                                    archiveEntry.ExtractToFile(str, true);
+                                    archiveEntry.ExtractToFile(target, true);
                             }
                             catch (Exception e)
                             {
                                 Console.WriteLine(e);
 
-                                System.IO.File.Delete(str);
+                                File.Delete(target);
 
-                                if (Path.GetExtension(str) != ".list")
-                                    archiveEntry.ExtractToFile(str, true);
+                                if (Path.GetExtension(target) != ".list")
+                                    archiveEntry.ExtractToFile(target, true);
                             }
 
                             var now = DateTime.Now;
 
-                            if (File.Exists(str))
+                            if (File.Exists(target))
                             {
-                                File.SetLastWriteTime(str, new DateTime(2023, now.Month, 25, now.Hour, 12, 36));
+                                File.SetLastWriteTime(target, new DateTime(2023, now.Month, 25, now.Hour, 12, 36));
                             }
                         }
 
@@ -386,16 +386,16 @@ namespace RFLauncher.controls
                         return false;
                     }
 
-                    var show = false;
+                    var skip = false;
                     foreach(var dr in drop)
                     {
                         if(f.Contains(dr))
                         {
-                            show = true;
+                            skip = true;
                         }
                     }
 
-                    if (show) 
+                    if (skip) 
                         continue;
 
                     var hash = MD5File(f).ToUpper();
