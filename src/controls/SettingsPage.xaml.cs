@@ -135,28 +135,28 @@ namespace RFLauncher.controls
             InitializeComponent();
             MainWindow.Instance.r3Config.LoadSettings();
             var resolutions = Properties.Settings.Default.Resolutions.Cast<string>().ToList();
-            var don = string.Empty;
+            var resolution = string.Empty;
 
             foreach (var s in Screen.AllScreens)
             {
-                don = $"{s.Bounds.Width}x{s.Bounds.Height}";
-                if (!resolutions.Contains(don))
+                resolution = $"{s.Bounds.Width}x{s.Bounds.Height}";
+                if (!resolutions.Contains(resolution))
                 {
-                    resolutions.Add(don);
+                    resolutions.Add(resolution);
                 }
             }
-            don = $"{MainWindow.Instance.r3Config.r3ScreenXSize}x{MainWindow.Instance.r3Config.r3ScreenYSize}";
-            if (!resolutions.Contains(don))
+            resolution = $"{MainWindow.Instance.r3Config.r3ScreenXSize}x{MainWindow.Instance.r3Config.r3ScreenYSize}";
+            if (!resolutions.Contains(resolution))
             {
-                resolutions.Add(don);
+                resolutions.Add(resolution);
             }
 
             cboResolutionsDataSource = resolutions;
-            var reso = resolutions.Select(s => new Resolution(s)).ToList();
-            ListResolution.Items = reso;
-            _cboResolutions.SelectedItem = resolutions.FirstOrDefault(r => r == don);
+            var items = resolutions.Select(s => new Resolution(s)).ToList();
+            ListResolution.Items = items;
+            _cboResolutions.SelectedItem = resolutions.FirstOrDefault(r => r == resolution);
 
-            ResolutionList.Current = reso.FirstOrDefault(d => d.Name == _cboResolutions.SelectedItem.ToString());
+            ResolutionList.Current = items.FirstOrDefault(d => d.Name == _cboResolutions.SelectedItem.ToString());
             ListResolution.IsVisibleChanged += ListResolutionOnIsVisibleChanged;
             Update();
         }
@@ -261,9 +261,9 @@ namespace RFLauncher.controls
         {
             if (_cboSettingsWindow.IsChecked == false)
             {
-                var wr = Screen.PrimaryScreen.Bounds;
-                var rezstr = $"{wr.Width}x{wr.Height}";
-                _cboResolutions.SelectedItem = rezstr;
+                var bounds = Screen.PrimaryScreen.Bounds;
+                var resolution = $"{bounds.Width}x{bounds.Height}";
+                _cboResolutions.SelectedItem = resolution;
             }
         }
     }
