@@ -59,7 +59,7 @@ namespace RFLauncher.utility
 
             //Set state from R3Engine.ini
             userData.Username = savedUser;
-            userData.RememberMe = rememberMe == "TRUE" ? true : false;
+            userData.RememberMe = rememberMe == "TRUE";
 
         }
 
