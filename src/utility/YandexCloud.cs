@@ -65,8 +65,8 @@ namespace RFLauncher.utility
 
             public static async Task<bool> DownloadFile(string url, string s, ProgressBar bar, Label title)
             {
-                var filew = await GetInfo(url);
-                using (var client = new HttpClientDownloadWithProgress(filew.file, AppDomain.CurrentDomain.BaseDirectory + "\\temp\\" + filew.name))
+                var info = await GetInfo(url);
+                using (var client = new HttpClientDownloadWithProgress(info.file, AppDomain.CurrentDomain.BaseDirectory + "\\temp\\" + info.name))
                 {
                     client.ProgressChanged += (totalFileSize, totalBytesDownloaded, progressPercentage) =>
                     {
